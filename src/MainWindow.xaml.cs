@@ -337,7 +337,7 @@ namespace DalvoLio {
 			} else {
 				TimeFmt = "hh\\:mm\\:ss";
 			}
-			TimeLabel.FontFamily = new System.Windows.Media.FontFamily("Franklin Gothic Mediun Cond");
+			TimeLabel.FontFamily = new System.Windows.Media.FontFamily("Franklin Gothic Medium Cond");
 			TimeLabel.Foreground = new SolidColorBrush(Colors.LimeGreen);
 			TimeLabel.Content = (CntDown == false) ? TimeSpan.Zero.ToString(TimeFmt) : Ttogo.ToString(TimeFmt);
 			SetFontSizeByZoomFlag( ZoomFlag );
