@@ -448,7 +448,6 @@ namespace DalvoLio {
 					}
 					else {
 						SessLabel.FontFamily = new FontFamily("Arial");
-						break;
 					}
 				}
 			} catch (Exception) { }
@@ -498,6 +497,7 @@ namespace DalvoLio {
 			} else if (Telapsed == Tpresent + OneSec && StartBell == 2) {
 				SetFontforSessionLabel(Str.Lbl[1]);
 				StartBell = 3;
+				CurrentBell = 1;	//The 2nd chime even when the 1st one has not rung.
 				if (Tdiscuss > TimeSpan.Zero) {
 					if (RingBell2) PlaySound();
 					TimeLabel.Foreground = new SolidColorBrush(Colors.Yellow);
@@ -507,6 +507,7 @@ namespace DalvoLio {
 			} else if (Telapsed == Ttogo + OneSec && StartBell == 3) {
 				SetFontforSessionLabel(Str.Lbl[2]);
 				StartBell = 0;
+				CurrentBell = 2;	//The 3rd chime even when an earlier one has not rung.
 				if (RingBell3) PlaySound();
 				TimeLabel.Foreground = new SolidColorBrush(Colors.Red);
 				SessLabel.Foreground = new SolidColorBrush(Colors.Red);
@@ -876,7 +877,7 @@ namespace DalvoLio {
 				if (e.KeyboardDevice.Modifiers==ModifierKeys.None && e.Key==Key.Escape) {
 					KeyArray = CurrentKey = string.Empty;
 					SLW_btnSLCancel_Click(null,null);
-				} else if (e.KeyboardDevice.Modifiers==ModifierKeys.None && e.Key==Key.Delete) {
+				} else if (e.KeyboardDevice.Modifiers==ModifierKeys.None && e.Key==Key.Delete && btnSLOK.Tag.ToString() != "Henshuu") {
 					KeyArray = CurrentKey = string.Empty;
 					SLW_DeleteSelectedFiles();
 				} else if ((e.KeyboardDevice.Modifiers==ModifierKeys.None && e.Key==Key.C && btnSLOK.Tag.ToString() == "Tojiru") ||

@@ -1,4 +1,5 @@
 	using System;
+	using System.Globalization;
 	using System.IO;
 	using System.Text;
 	using System.Text.RegularExpressions;
@@ -16,9 +17,9 @@ namespace DalvoLio {
 		public void Save() {
 			using (StreamWriter sw = new StreamWriter( File, false, Encoding.Unicode)) {
 				try {
-					sw.WriteLine( "BELL1:分=" + Bell1.ToString());
-					sw.WriteLine( "BELL2:分=" + Bell2.ToString());
-					sw.WriteLine( "BELL3:分=" + Bell3.ToString());
+					sw.WriteLine( "BELL1:分=" + Bell1.ToString(CultureInfo.InvariantCulture));
+					sw.WriteLine( "BELL2:分=" + Bell2.ToString(CultureInfo.InvariantCulture));
+					sw.WriteLine( "BELL3:分=" + Bell3.ToString(CultureInfo.InvariantCulture));
 				} catch( Exception oe )	{
 					MessageBox.Show( oe.Message, "Writing error on PresetHappyo", MessageBoxButton.OK, MessageBoxImage.Warning );
 					return;
@@ -43,15 +44,15 @@ namespace DalvoLio {
 							switch (gc[1].Value) {
 								case "BELL1":
 									if (flgB1)  ieq++;
-									Bell1 = Convert.ToDouble(gc[2].Value); flgB1=true;
+									Bell1 = Convert.ToDouble(gc[2].Value, CultureInfo.InvariantCulture); flgB1=true;
 									break;
 								case "BELL2":
 									if (flgB2)  ieq++;
-									Bell2 = Convert.ToDouble(gc[2].Value); flgB2=true;
+									Bell2 = Convert.ToDouble(gc[2].Value, CultureInfo.InvariantCulture); flgB2=true;
 									break;
 								case "BELL3":
 									if (flgB3)  ieq++;
-									Bell3 = Convert.ToDouble(gc[2].Value); flgB3=true;
+									Bell3 = Convert.ToDouble(gc[2].Value, CultureInfo.InvariantCulture); flgB3=true;
 									break;
 							}
 						}

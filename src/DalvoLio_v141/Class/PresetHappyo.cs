@@ -65,20 +65,20 @@ namespace DalvoLio
                         foreach (Match m in match)
                         {
                             var group = m.Groups;
-                            switch (group[1].Value)
+                            switch (group[1].Value.ToLowerInvariant())
                             {
-                                case "BelTime":
-                                    tb = Convert.ToDouble(group[2].Value.Trim()); chk++; break;
-                                case "PrTime":
-                                    tp = Convert.ToDouble(group[2].Value.Trim()); chk++; break;
-                                case "QATime":
-                                    tq = Convert.ToDouble(group[2].Value.Trim()); chk++; break;
+                                case "beltime":
+                                    tb = Convert.ToDouble(group[2].Value.Trim()); chk |= 1; break;
+                                case "prtime":
+                                    tp = Convert.ToDouble(group[2].Value.Trim()); chk |= 2; break;
+                                case "qatime":
+                                    tq = Convert.ToDouble(group[2].Value.Trim()); chk |= 4; break;
                             }
                         }
                         //基本のヘッダ箇所はスキップ
                     }
 
-                    if (chk < 3) throw new Exception("lack_of_item"); //disable to be provided partly
+                    if (chk < 7) throw new Exception("lack_of_item"); //disable to be provided partly
                     Bell1 = tb; Bell2 = tp; Bell3 = tq;
                     ret = true;
                 }
