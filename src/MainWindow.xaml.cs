@@ -26,7 +26,7 @@ namespace DalvoLio {
 	/// Interaction logic for MainWindow.xaml
 	/// </summary>
 	public partial class MainWindow : Window {
-		private static Mutex IDEMutex;
+		private static Mutex AppMutex;
 		private TimeSpan Tstart, Tcount, Tnow, Ttogo, Tpresent, Tdiscuss, Tchime , Telapsed;
 		private readonly TimeSpan OneSec = new TimeSpan( 0, 0, 1);
 		private readonly DispatcherTimer DTimer;
@@ -69,11 +69,11 @@ namespace DalvoLio {
 		//Class constructor ----------------------
 		public MainWindow() {
 			// 多重起動のチェック
-			IDEMutex = new Mutex(false, "DalvoLio");
-			if( !IDEMutex.WaitOne(0, false)) {
+			AppMutex = new Mutex(false, "DalvoLio");
+			if( !AppMutex.WaitOne(0, false)) {
 				PopUpMessage(2000, "The app is currently running.");
-				IDEMutex.Close();
-				IDEMutex = null;
+				AppMutex.Close();
+				AppMutex = null;
 				Close();
 				return;
 			}
@@ -538,10 +538,10 @@ namespace DalvoLio {
 		}
 		private void Shutdown_Application(object sender, CancelEventArgs e) {
 			//解除確認
-			if( IDEMutex != null) {
-				IDEMutex.ReleaseMutex();
-				IDEMutex.Close();
-				IDEMutex = null;
+			if( AppMutex != null) {
+				AppMutex.ReleaseMutex();
+				AppMutex.Close();
+				AppMutex = null;
 			}
 			for (int i = 0; i < 3; i++) {
 				if (Chime[i] != null) {
@@ -820,8 +820,8 @@ namespace DalvoLio {
 				} else if (e.KeyboardDevice.Modifiers==ModifierKeys.None && e.Key==Key.Q && btnQuit.IsEnabled) {
 					KeyArray = CurrentKey = string.Empty;
 					string Msg = (Lang == "JP") ? "タイムキーパーを終了しますか？" : "Are you sure to quit this app.?";
-					string Cpmt = (Lang == "JP") ? "アプリの終了確認" : "Confirmation";
-					if ( MessageBox.Show( Msg, Cpmt , MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No) return;
+					string Cap = (Lang == "JP") ? "アプリの終了確認" : "Confirmation";
+					if ( MessageBox.Show( Msg, Cap , MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No) return;
 					BtnQuit_Click(null,null);
 				} else if ((e.KeyboardDevice.Modifiers==ModifierKeys.None && e.Key==Key.Prior) || (e.KeyboardDevice.Modifiers==ModifierKeys.None && e.Key==Key.Next)) {
 					ChangeFontSizeByKey(TimeLabel, e);
@@ -920,7 +920,7 @@ namespace DalvoLio {
 			Fntsize_Adjusted = true;
 		}
 		private void BtnSettingOK_Click(object sender, RoutedEventArgs e)  {
-			string msg, Cpmt;
+			string msg, Cap;
 			double inum;
 			bool ftSetting = false;
 			List<object> objLst = new List<object>() { BelltimeValue, PRtimeValue, QAtimeValue };
@@ -931,15 +931,15 @@ namespace DalvoLio {
 				} catch (Exception oe) {
 					if (oe.Message == "NegativeError") {
 						msg = (Lang == "JP") ? "正の数値を入力してください." : "''Time'' can not be negative.";
-						Cpmt = (Lang == "JP") ? "符号エラー" : "Negative Error";
+						Cap = (Lang == "JP") ? "符号エラー" : "Negative Error";
 					} else if ( String.IsNullOrEmpty(v.Text) ) {
 						msg = (Lang == "JP") ? "時間を分単位で入力してください." : "Input time in minutes.";
-						Cpmt = (Lang == "JP") ? "形式エラー" : "Format Error";
+						Cap = (Lang == "JP") ? "形式エラー" : "Format Error";
 					} else {
 						msg = (Lang == "JP") ? "数値ではない文字が入力されています." : "Only a positive number is available.";
-						Cpmt = (Lang == "JP") ? "形式エラー" : "Format Error";
+						Cap = (Lang == "JP") ? "形式エラー" : "Format Error";
 					}
-					MessageBox.Show(msg, Cpmt, MessageBoxButton.OK, MessageBoxImage.Warning);
+					MessageBox.Show(msg, Cap, MessageBoxButton.OK, MessageBoxImage.Warning);
 					v.SelectAll();
 					v.Focus();
 					return;
@@ -947,14 +947,14 @@ namespace DalvoLio {
 			}
 			if (MyNormalize(BelltimeValue.Text.Trim()) > MyNormalize(PRtimeValue.Text.Trim())) {
 				msg = (Lang == "JP") ? "第１鈴の時間を, 第2鈴 (発表時間) より短く設定してください." : "The 1st chime should be set earlier than the 2nd chime.";
-				Cpmt = (Lang == "JP") ? "ベル時間エラー" : "Bell-time Error";
-				MessageBox.Show(msg, Cpmt, MessageBoxButton.OK, MessageBoxImage.Warning);
+				Cap = (Lang == "JP") ? "ベル時間エラー" : "Bell-time Error";
+				MessageBox.Show(msg, Cap, MessageBoxButton.OK, MessageBoxImage.Warning);
 				PRtimeValue.Focus();
 				PRtimeValue.SelectAll();
 			} else if (MyNormalize(PRtimeValue.Text.Trim()) + MyNormalize(QAtimeValue.Text.Trim()) >= 1440) {
 				msg = (Lang == "JP") ? "発表時間と質疑応答時間を合わせて" + Environment.NewLine + "1440分 (24h) 以内に設定してください." : "Total time (= Presentation time + Discussion time)" + Environment.NewLine + "should be shorter than 1440 minutes or 24 hours.";
-				Cpmt = (Lang == "JP") ? "全長時間オーバー" : "Time-length Error";
-				MessageBox.Show(msg, Cpmt, MessageBoxButton.OK, MessageBoxImage.Warning);
+				Cap = (Lang == "JP") ? "全長時間オーバー" : "Time-length Error";
+				MessageBox.Show(msg, Cap, MessageBoxButton.OK, MessageBoxImage.Warning);
 				PRtimeValue.Focus();
 				PRtimeValue.SelectAll();
 			} else if (btnSettingOK.Tag == null) {
@@ -1409,23 +1409,23 @@ namespace DalvoLio {
 			try {
 				WinForms.Form wf = ((WinForms.TextBox)sender).FindForm();
 				WinForms.Button btnOK = null;
-				WinForms.Button btnClcl = null;
+				WinForms.Button btnCancel = null;
 				foreach (Object contl in wf.Controls) {
 					if (contl is WinForms.Button) {
 						if ( ((WinForms.Button)contl).Text == "OK")
 							btnOK = (WinForms.Button)contl;
 						else
-							btnClcl = (WinForms.Button)contl;
+							btnCancel = (WinForms.Button)contl;
 					}
 				}
 				if (e.KeyCode == WinForms.Keys.Return && e.Modifiers == WinForms.Keys.None)
 					btnOK.PerformClick();
 				else if (e.KeyCode == WinForms.Keys.Escape && e.Modifiers == WinForms.Keys.None)
-					btnClcl.PerformClick();
+					btnCancel.PerformClick();
 			} catch (Exception ) { }
 		}
 		private void InputForm_OKButton_Click(object sender, EventArgs e) {
-			string msg,cpmt;
+			string msg,cap;
 			string fname = string.Empty;
 			WinForms.TextBox TxtBxFN=null;
 			WinForms.Form wf = ((WinForms.Button)sender).FindForm();
@@ -1441,22 +1441,22 @@ namespace DalvoLio {
 				}
 				if (string.IsNullOrEmpty(fname)) {
 					msg = (Lang == "JP") ? "名前を入力してください." : "Input a target name.";
-					cpmt = (Lang == "JP") ? "名前未入力" : "No input";
-					MessageBox.Show(msg, cpmt, MessageBoxButton.OK, MessageBoxImage.Warning);
+					cap = (Lang == "JP") ? "名前未入力" : "No input";
+					MessageBox.Show(msg, cap, MessageBoxButton.OK, MessageBoxImage.Warning);
 					TxtBxFN.Focus();
 					return;
 				} else if (Regex.IsMatch(fname, @"[/:;\\""<>|?*]", RegexOptions.IgnoreCase)) {
 					msg = (Lang == "JP") ? "名前に無効な文字 (記号) が含まれています." : "Invalid character(s) found in the name.";
-					cpmt = (Lang == "JP") ? "無効な文字" : "Invalid character";
-					MessageBox.Show(msg, cpmt, MessageBoxButton.OK, MessageBoxImage.Warning);
+					cap = (Lang == "JP") ? "無効な文字" : "Invalid character";
+					MessageBox.Show(msg, cap, MessageBoxButton.OK, MessageBoxImage.Warning);
 					TxtBxFN.Focus();
 					return;
 				} else {
 					if (((WinForms.Button)sender).Tag is Button) {
 						if (File.Exists(System.IO.Path.Combine(DataPath, fname + ExtPtn))) {
 							msg = (Lang == "JP") ? "「" + fname + "」 は既に存在しています．上書きしますか." : "\"" + fname + "\" is existing. Are you sure to overwrite it?";
-							cpmt = (Lang == "JP") ? "上書きの確認" : "Overwrite Confirmation";
-							if (MessageBox.Show(msg, cpmt , MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
+							cap = (Lang == "JP") ? "上書きの確認" : "Overwrite Confirmation";
+							if (MessageBox.Show(msg, cap , MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.No)
 							{    
 								TxtBxFN.Focus();
 								return;
@@ -1472,8 +1472,8 @@ namespace DalvoLio {
 						}
 						if (File.Exists(System.IO.Path.Combine(DataPath, fname + ExtPtn))) {
 							msg = (Lang == "JP") ? "「" + fname + "」 は既に存在しています．別の名前を指定してください．" : "\"" + fname + "\" is already existing. Please use another name.";
-							cpmt = (Lang == "JP") ? "名前の重複" : "Name duplicated";
-							MessageBox.Show(msg, cpmt, MessageBoxButton.OK, MessageBoxImage.Warning);
+							cap = (Lang == "JP") ? "名前の重複" : "Name duplicated";
+							MessageBox.Show(msg, cap, MessageBoxButton.OK, MessageBoxImage.Warning);
 							return;
 						}
 						File.Move(TimerListView.SelectedItem.ToString(), Path.Combine(DataPath, fname + ExtPtn));
@@ -1498,7 +1498,7 @@ namespace DalvoLio {
 			InputForm.Dispose();
 		}
 		private bool CanLoadData(string FN) {
-			string doubleColumFile, rline;
+			string msg, rline;
 			string Lid="", Tmt="", LPl="", LDl="";
 			double ft1=0, ft2=0, ft3=0;
 			bool f1 = true, f2 = false, f3 = false;
@@ -1548,12 +1548,12 @@ namespace DalvoLio {
 						}
 					}
 					// $BeltFile.tkr形式不一致のため表示し削除する
-					doubleColumFile = (Lang == "JP") ? "このタイマー（" + System.IO.Path.GetFileNameWithoutExtension(FN) + "）は，本バージョンにはに対応しません。"
+					msg = (Lang == "JP") ? "このタイマー（" + System.IO.Path.GetFileNameWithoutExtension(FN) + "）は，本バージョンにはに対応しません。"
 							+ Environment.NewLine + "削除しますか。" : "The timer '" + System.IO.Path.GetFileNameWithoutExtension(FN) + 
 							"' doesn't support this version." + Environment.NewLine + "Do you want to delete it?";
-					string cpmt = (Lang == "JP") ? "無効なタイマー" : "Invalid timer";
+					string cap = (Lang == "JP") ? "無効なタイマー" : "Invalid timer";
 					if (ieq < 10) {
-						if (MessageBox.Show(doubleColumFile, cpmt , MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes) {
+						if (MessageBox.Show(msg, cap , MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes) {
 							sr.Close();
 							File.Delete(FN);
 							UpdateListView(ExtPtn);

@@ -58,18 +58,18 @@ namespace DalvoLio {
 						}
 					}
 					// $BeltFile.tkr形式不一致のため表示し削除する
-					string doubleColumFile = Path.GetFileNameWithoutExtension(File) + "は不正な設定値を使用しているため無効なファイルです.";
-					string sp1 = "形式不一致";
+					string msg = Path.GetFileNameWithoutExtension(File) + "は不正な設定値を使用しているため無効なファイルです.";
+					string cap = "形式不一致";
 					if (Bell1 >= Bell2) { 
-						doubleColumFile = Path.GetFileNameWithoutExtension(File) + "は予告時間と質疑応答時間の時間設定が不正であるため無効なファイルです.";
-						sp1 = "不正時間設定";
+						msg = Path.GetFileNameWithoutExtension(File) + "は予告時間と質疑応答時間の時間設定が不正であるため無効なファイルです.";
+						cap = "不正時間設定";
 					} else if (Bell2 + Bell3 >= 1440) {
-						doubleColumFile = Path.GetFileNameWithoutExtension(File) + "は設定時間が長すぎるため無効なファイルです．" + Environment.NewLine + "発表と質疑応答に合わせて24時間以内に設定してください.";
-						sp1 = "不正時間設定";
+						msg = Path.GetFileNameWithoutExtension(File) + "は設定時間が長すぎるため無効なファイルです．" + Environment.NewLine + "発表と質疑応答に合わせて24時間以内に設定してください.";
+						cap = "不正時間設定";
 					} else if (ieq <= 0) {
 						return true;
 					}
-					MessageBox.Show( doubleColumFile, sp1, MessageBoxButton.OK, MessageBoxImage.Warning );
+					MessageBox.Show( msg, cap, MessageBoxButton.OK, MessageBoxImage.Warning );
 					sr.Close();
 					System.IO.File.Delete(File);
 				}
