@@ -175,12 +175,12 @@ namespace DalvoLio {
 				switch (HappyoType) {
 					case "Manual":  Str.Ready = "（待機中）"; break;
 					case "Test":    Str.Ready = "（動作確認）";
-									Str.Lbl[0] = PR_SessionLabel[Lang].ToString();
-									Str.Lbl[1] = QA_SessionLabel[Lang].ToString();
+									Str.Lbl[0] = PR_SessionLabel[Lang];
+									Str.Lbl[1] = QA_SessionLabel[Lang];
 									break;
 					case "Preset": Str.Ready = "（待機中）";
-									Str.Lbl[0] = PR_SessionLabel[Lang].ToString();
-									Str.Lbl[1] = QA_SessionLabel[Lang].ToString();
+									Str.Lbl[0] = PR_SessionLabel[Lang];
+									Str.Lbl[1] = QA_SessionLabel[Lang];
 									break;
 				}
 				Str.Lbl[2] = "終了"; Str.Lbl[3] = "超過時間";
@@ -212,12 +212,12 @@ namespace DalvoLio {
 				switch (HappyoType) {
 					case "Manual":  Str.Ready = "(Ready)"; break;
 					case "Test":    Str.Ready = "(For test)";
-									Str.Lbl[0] = PR_SessionLabel[Lang].ToString();
-									Str.Lbl[1] = QA_SessionLabel[Lang].ToString();
+									Str.Lbl[0] = PR_SessionLabel[Lang];
+									Str.Lbl[1] = QA_SessionLabel[Lang];
 									break;
 					case "Preset":  Str.Ready = "(Ready)";
-									Str.Lbl[0] = PR_SessionLabel[Lang].ToString();
-									Str.Lbl[1] = QA_SessionLabel[Lang].ToString();
+									Str.Lbl[0] = PR_SessionLabel[Lang];
+									Str.Lbl[1] = QA_SessionLabel[Lang];
 									break;
 				}
 				Str.Lbl[2] = "Time's up"; Str.Lbl[3] = "Excess time";
@@ -437,12 +437,10 @@ namespace DalvoLio {
 		}
 		private void SetFontforSessionLabel(string str) {
 			//セッション名の出力中に，ベルが鳴るとSessionLabel.Contentが化ける
-			string todebug = string.Empty;
 			try {
 				char[] chars = str.ToCharArray();
 				foreach (char c in chars) {
-					todebug = todebug + c.ToString() + ": " + ((int)c).ToString() + ", ";
-					if ( (int)c > 0xE80 && (int)c < 0xEFF ) {
+					if ( c > 0xE80 && c < 0xEFF ) {
 						SessLabel.FontFamily = new FontFamily(new Uri("pack://application:,,,/resources/"), "./#Phetsarath OT");
 						break;  //If Phetsarath-OT has used,the fonts of other languages than Lao can't be used, then break here.
 					}
@@ -923,8 +921,8 @@ namespace DalvoLio {
 			string msg, Cap;
 			double inum;
 			bool ftSetting = false;
-			List<object> objLst = new List<object>() { BelltimeValue, PRtimeValue, QAtimeValue };
-			foreach (TextBox v in objLst.Cast<TextBox>()) {
+			List<TextBox> objLst = new List<TextBox>() { BelltimeValue, PRtimeValue, QAtimeValue };
+			foreach (TextBox v in objLst) {
 				try {
 					inum = Convert.ToDouble(v.Text.Trim());
 					if (inum < 0) throw new Exception("NegativeError");
@@ -975,7 +973,7 @@ namespace DalvoLio {
 					HappyoTitle["EN"] = string.Empty;
 					SetLanguage();
 				}
-				if (PrCaption.Text != PR_SessionLabel[Lang].ToString() || QACaption.Text != QA_SessionLabel[Lang].ToString()) HappyoType = "Manual";
+				if (PrCaption.Text != PR_SessionLabel[Lang] || QACaption.Text != QA_SessionLabel[Lang]) HappyoType = "Manual";
 				if (RingBell1 != CkbBell1.IsChecked || RingBell2 != CkbBell2.IsChecked || RingBell3 != CkbBell3.IsChecked) ftSetting = true;
 				Str.Lbl[0] = PrCaption.Text.Trim();
 				Str.Lbl[1] = QACaption.Text.Trim();
@@ -1568,7 +1566,7 @@ namespace DalvoLio {
 					if (Lid != "EN" && Lid != "JP") Lang = "EN"; else Lang = Lid;
 					//TmrType
 					if (Tmt != "Preset" && Tmt != "Test" && Tmt != "Manual") {
-						if (LPl != PR_SessionLabel[Lang].ToString() || LDl != QA_SessionLabel[Lang].ToString()) HappyoType = "Manual";
+						if (LPl != PR_SessionLabel[Lang] || LDl != QA_SessionLabel[Lang]) HappyoType = "Manual";
 						else HappyoType = "Preset";
 					} else {
 						HappyoType = Tmt;
